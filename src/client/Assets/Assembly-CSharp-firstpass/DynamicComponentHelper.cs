@@ -1,0 +1,16 @@
+using System;
+using com.game.start;
+using UnityEngine;
+
+namespace Assets.Plugins
+{
+	public class DynamicComponentHelper : MonoBehaviour
+	{
+		public Component AddComponent(string componentClassFullName)
+		{
+			Type type = AppStart.MainAssembly.GetType(componentClassFullName);
+			Component com = gameObject.AddComponent(type);
+			return com;
+		}
+	}
+}

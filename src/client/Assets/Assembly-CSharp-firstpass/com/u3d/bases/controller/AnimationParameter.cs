@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace com.u3d.bases.controller
+{
+	public class AnimationParameter : MonoBehaviour
+	{
+		public bool IsWarning;
+
+		public float AnimationXSpeed;
+	}
+}
