@@ -9,6 +9,7 @@ using com.game;
 using com.game.manager;
 using com.game.module;
 using com.game.start;
+using com.u3d.bases.display;
 using UnityEngine;
 
 public class ClientUpdate
