@@ -532,6 +532,7 @@ public class ClientUpdate
 	{
 		currentAssetFiles.Clear();
 		downLoadList.Clear();
+		totalSize = 0;
 		Screen.sleepTimeout = -1;
 		if (init == false)
 		{
