@@ -1,17 +1,31 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Http;
 using com.game.manager;
+using com.game.module;
+using com.game.start;
+using com.u3d.bases.display;
 using UnityEngine;
 using Xunit;
 
-public class ClientTests
+public class ClientTests : IDisposable
 {
 	static readonly string top = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
 
 	static readonly string persistent = Path.Combine(Path.GetTempPath(), "persistent-" + Environment.ProcessId);
 
+	static readonly string sample = top + "/stubs/UpdateServer/sample/android/StreamingAssets/";
+
+	static readonly UpdateServer server = new UpdateServer(null);
+
+	readonly StringWriter log = new StringWriter();
+
+	GameObject start;
+
 	static ClientTests()
 	{
+		HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + server.port);
 		Application.platform = RuntimePlatform.Android;
 		Application.dataPath = top + "/src/client/Assets";
 		Application.persistentDataPath = persistent;
@@ -25,6 +39,99 @@ public class ClientTests
 		}
 		Directory.CreateDirectory(persistent);
 		File.WriteAllText(persistent + "/Version.assetbundle", "apk:1.0.0\nres:1.0.0");
+		server.folder = top + "/stubs/UpdateServer/sample";
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		Console.SetOut(log);
+		Console.SetError(log);
+	}
+
+	public void Dispose()
+	{
+		UpdateView.Instance.closeView();
+		if (start != null)
+		{
+			UnityEngine.Object.Destroy(start);
+		}
+	}
+
+	//adds AppStart to a new first object and plays the frames
+	void Run(int frames = 100)
+	{
+		start = new GameObject();
+		start.AddComponent(typeof(AppStart));
+		Play(frames);
+	}
+
+	static void Play(int frames)
+	{
+		for (int i = 0; i < frames; i++)
+		{
+			MonoBehaviour.PlayFrame();
+		}
+	}
+
+	static string Label(string path)
+	{
+		return UpdateView.Instance.obj.transform.Find(path).GetComponent<UILabel>().text;
+	}
+
+	static string ServerFolder()
+	{
+		string folder = Directory.CreateTempSubdirectory().FullName;
+		server.folder = folder;
+		return folder;
+	}
+
+	[Fact]
+	public void NewerServerVersionDownloadsTheChangedFilesThenStartsTheGame()
+	{
+		Directory.CreateDirectory(persistent + "/UI/Confirm");
+		File.Copy(sample + "UI/Confirm/ConfirmView.assetbundle", persistent + "/UI/Confirm/ConfirmView.assetbundle");
+		Run();
+		Assert.Equal(new FileInfo(sample + "Xml/zh.assetbundle").Length, ClientUpdate.totalSize);
+		foreach (string name in new[] { "Xml/zh.assetbundle", "AssetsList.assetbundle", "Version.assetbundle" })
+		{
+			Assert.Equal(File.ReadAllBytes(sample + name), File.ReadAllBytes(persistent + "/" + name));
+		}
+		Assert.False(File.Exists(persistent + "/UI/Loading/LoadingView.assetbundle"));
+		Assert.Contains("game start 15", log.ToString());
+		Dispose();
+		Run();
+		Assert.Equal(0, ClientUpdate.totalSize);
+	}
+
+	[Fact]
+	public void NoServerVersionShowsServerFailAndStillStartsTheGame()
+	{
+		ServerFolder();
+		Run();
+		Assert.Equal(LanguageManager.GetWord("UpdateView.ServerFail"), Label("center/offset/Bottom/LoadingInfo/asset_size"));
+		Assert.Contains("game start 15", log.ToString());
+	}
+
+	[Fact]
+	public void OlderStoredVersionEmptiesThePersistentFolder()
+	{
+		File.WriteAllText(persistent + "/Version.assetbundle", "apk:1.0.0\nres:0.9.0");
+		File.WriteAllText(persistent + "/old.assetbundle", "old");
+		ServerFolder();
+		Run();
+		Assert.False(File.Exists(persistent + "/old.assetbundle"));
+		Assert.Equal(File.ReadAllBytes(Application.streamingAssetsPath + "/Version.assetbundle"), File.ReadAllBytes(persistent + "/Version.assetbundle"));
+	}
+
+	[Fact]
+	public void MobileDataWaitsForTheButtonBeforeDownloading()
+	{
+		Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
+		Run();
+		Assert.EndsWith(LanguageManager.GetWord("UpdateView.WiFiTip"), UpdateView.Instance.sizeLabel.text);
+		Assert.True(UpdateView.Instance.button.activeSelf);
+		Assert.False(File.Exists(persistent + "/Xml/zh.assetbundle"));
+		UpdateView.Instance.button.GetComponent<Button>().OnClick();
+		Play(100);
+		Assert.True(File.Exists(persistent + "/Xml/zh.assetbundle"));
+		Assert.False(UpdateView.Instance.button.activeSelf);
 	}
 
 	[Fact]
