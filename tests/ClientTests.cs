@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using Assets.Plugins;
 using com.game.manager;
 using com.game.module;
 using com.game.start;
@@ -75,11 +78,30 @@ public class ClientTests : IDisposable
 		return UpdateView.Instance.obj.transform.Find(path).GetComponent<UILabel>().text;
 	}
 
-	static string ServerFolder()
+	//a new update server folder; with files, at resource version 1.0.1 with those files and their list
+	static string ServerFolder(params (string name, byte[] bytes)[] files)
 	{
 		string folder = Directory.CreateTempSubdirectory().FullName;
 		server.folder = folder;
+		if (files.Length > 0)
+		{
+			string list = string.Empty;
+			foreach ((string name, byte[] bytes) in files)
+			{
+				Write(folder + "/android/StreamingAssets/" + name, bytes);
+				list += name + "\n" + Convert.ToHexStringLower(MD5.HashData(bytes)) + "\n" + bytes.Length + "\n";
+			}
+			Write(folder + "/android/cdn", Encoding.UTF8.GetBytes("http://cdn.example/android"));
+			Write(folder + "/android/StreamingAssets/Version.assetbundle", Encoding.UTF8.GetBytes("apk:1.0.0\nres:1.0.1"));
+			Write(folder + "/android/StreamingAssets/AssetsList.assetbundle", Encoding.UTF8.GetBytes(list));
+		}
 		return folder;
+	}
+
+	static void Write(string path, byte[] bytes)
+	{
+		Directory.CreateDirectory(Path.GetDirectoryName(path));
+		File.WriteAllBytes(path, bytes);
 	}
 
 	[Fact]
@@ -95,6 +117,8 @@ public class ClientTests : IDisposable
 		}
 		Assert.False(File.Exists(persistent + "/UI/Loading/LoadingView.assetbundle"));
 		Assert.Contains("game start 15", log.ToString());
+		Assert.Contains("脚本文件加载错误", log.ToString());
+		Assert.DoesNotContain("game start 16", log.ToString());
 		Dispose();
 		Run();
 		Assert.Equal(0, ClientUpdate.totalSize);
@@ -163,5 +187,18 @@ public class ClientTests : IDisposable
 		LanguageManager.SetUp("<language><word key=\"UpdateView.NetFail\">网络不可用</word></language>");
 		Assert.Equal("网络不可用", LanguageManager.GetWord("UpdateView.NetFail"));
 		Assert.Equal("UpdateView.Missing", LanguageManager.GetWord("UpdateView.Missing"));
+	}
+
+	[Fact]
+	public void DownloadedMainCodeIsLoadedAndAddedToTheStartObject()
+	{
+		ServerFolder(("Code/Assembly-CSharp.assetbundle", File.ReadAllBytes(AppContext.BaseDirectory.Replace("/tests/bin/", "/tests/GameMain/bin/") + "Assembly-CSharp.dll")));
+		Run();
+		Type main = AppStart.MainAssembly.GetType("com.game.Main");
+		Assert.Same(start, main.GetField("startedOn").GetValue(null));
+		DynamicComponentHelper helper = (DynamicComponentHelper)new GameObject().AddComponent(typeof(DynamicComponentHelper));
+		Component added = helper.AddComponent("com.game.Main");
+		Assert.Same(main, added.GetType());
+		Assert.Same(helper.gameObject, added.gameObject);
 	}
 }
