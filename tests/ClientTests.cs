@@ -73,9 +73,14 @@ public class ClientTests : IDisposable
 		}
 	}
 
+	static T Find<T>(string path)
+	{
+		return UpdateView.Instance.obj.transform.Find(path).GetComponent<T>();
+	}
+
 	static string Label(string path)
 	{
-		return UpdateView.Instance.obj.transform.Find(path).GetComponent<UILabel>().text;
+		return Find<UILabel>(path).text;
 	}
 
 	//a new update server folder; with files, at resource version 1.0.1 with those files and their list
@@ -116,6 +121,12 @@ public class ClientTests : IDisposable
 			Assert.Equal(File.ReadAllBytes(sample + name), File.ReadAllBytes(persistent + "/" + name));
 		}
 		Assert.False(File.Exists(persistent + "/UI/Loading/LoadingView.assetbundle"));
+		Assert.Equal(LanguageManager.GetWord("UpdateView.DataSize") + ClientUpdate.totalSize + "B", Label("center/offset/Bottom/LoadingInfo/asset_size"));
+		Assert.Equal("100%", Label("center/offset/Bottom/LoadingInfo/percent"));
+		Assert.Equal(590f, Find<UIPanel>("center/offset/Bottom/loading/foreground").baseClipRegion.x);
+		Assert.Equal(538f, Find<UISprite>("center/offset/Bottom/loading/gb").transform.localPosition.x);
+		Assert.Equal(LanguageManager.GetWord("UpdateView.CurrentVersion") + "1.0.0", Label("center/offset/TopRight/current_version"));
+		Assert.Equal(LanguageManager.GetWord("UpdateView.LastVersion") + "1.0.1", Label("center/offset/TopRight/last_version"));
 		Assert.Contains("game start 15", log.ToString());
 		Assert.Contains("脚本文件加载错误", log.ToString());
 		Assert.DoesNotContain("game start 16", log.ToString());
@@ -200,5 +211,32 @@ public class ClientTests : IDisposable
 		Component added = helper.AddComponent("com.game.Main");
 		Assert.Same(main, added.GetType());
 		Assert.Same(helper.gameObject, added.gameObject);
+	}
+
+	[Fact]
+	public void MissingServerFileShowsDownFailThenTheConfirmViewWhoseOkQuits()
+	{
+		File.Delete(ServerFolder(("Xml/lost.assetbundle", new byte[] { 1 })) + "/android/StreamingAssets/Xml/lost.assetbundle");
+		Run();
+		Assert.Equal(LanguageManager.GetWord("UpdateView.DownFail"), UpdateView.Instance.sizeLabel.text);
+		Play(1200);
+		Transform confirm = ViewTree.go.transform.Find("ConfirmView(Clone)");
+		Assert.Equal("文件访问失败,请按‘确定’退出游戏！", confirm.Find("tips").GetComponent<UILabel>().text);
+		Assert.False(Application.hasQuit);
+		confirm.Find("btn_ok").GetComponent<Button>().OnClick();
+		Assert.True(Application.hasQuit);
+	}
+
+	[Fact]
+	public void SizesShowAsBytesKilobytesAndMegabytes()
+	{
+		ServerFolder();
+		Run();
+		string dataSize = LanguageManager.GetWord("UpdateView.DataSize");
+		foreach ((int bytes, string shown) in new[] { (1023, "1023B"), (1024 * 1023, "1023KB"), (1024 * 1024 * 5 / 2, "2.5MB") })
+		{
+			UpdateView.Instance.setSize(bytes);
+			Assert.Equal(dataSize + shown, Label("center/offset/Bottom/LoadingInfo/asset_size"));
+		}
 	}
 }
