@@ -125,6 +125,7 @@ public class ClientTests : IDisposable
 		Assert.Equal("100%", Label("center/offset/Bottom/LoadingInfo/percent"));
 		Assert.Equal(590f, Find<UIPanel>("center/offset/Bottom/loading/foreground").baseClipRegion.x);
 		Assert.Equal(538f, Find<UISprite>("center/offset/Bottom/loading/gb").transform.localPosition.x);
+		Assert.False(Find<UISprite>("center/offset/Bottom/loading/gb").gameObject.activeSelf);
 		Assert.Equal(LanguageManager.GetWord("UpdateView.CurrentVersion") + "1.0.0", Label("center/offset/TopRight/current_version"));
 		Assert.Equal(LanguageManager.GetWord("UpdateView.LastVersion") + "1.0.1", Label("center/offset/TopRight/last_version"));
 		Assert.Contains("game start 15", log.ToString());
@@ -136,12 +137,14 @@ public class ClientTests : IDisposable
 	}
 
 	[Fact]
-	public void NoServerVersionShowsServerFailAndStillStartsTheGame()
+	public void NoServerVersionShowsServerFailStartsTheGameThenTheWatchdogOpensTheConfirmView()
 	{
 		ServerFolder();
 		Run();
 		Assert.Equal(LanguageManager.GetWord("UpdateView.ServerFail"), Label("center/offset/Bottom/LoadingInfo/asset_size"));
 		Assert.Contains("game start 15", log.ToString());
+		Play(1200);
+		Assert.Equal("亲爱的玩家，您的网络不给力哦，请按‘确定’退出游戏重试！", ViewTree.go.transform.Find("ConfirmView(Clone)/tips").GetComponent<UILabel>().text);
 	}
 
 	[Fact]

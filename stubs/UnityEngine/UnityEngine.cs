@@ -431,7 +431,7 @@ namespace UnityEngine
 
 	public class TextAsset : Object
 	{
-		public TextAsset(byte[] bytes)
+		internal TextAsset(byte[] bytes)
 		{
 			this.bytes = bytes;
 		}
