@@ -45,8 +45,9 @@ public class UpdateServer
 			{
 			}
 			string path = Path.Combine(folder, new Uri(new Uri("http://127.0.0.1/"), target).AbsolutePath.TrimStart('/'));
-			byte[] body = File.Exists(path) ? File.ReadAllBytes(path) : new byte[0];
-			string status = File.Exists(path) ? "200 OK" : "404 Not Found";
+			bool found = File.Exists(path);
+			byte[] body = found ? File.ReadAllBytes(path) : new byte[0];
+			string status = found ? "200 OK" : "404 Not Found";
 			stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n"));
 			stream.Write(body);
 		}
