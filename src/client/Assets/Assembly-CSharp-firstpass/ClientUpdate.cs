@@ -377,13 +377,13 @@ public class ClientUpdate
 		WWW serverversionAsset = new WWW(serverVersionPath);
 		string serverApkVersion = string.Empty;
 		string serverAssetVersion = string.Empty;
-		view.setLasetVersion(LanguageManager.GetWord("UpdateView.Updateing"));
+		view.setLastVersion(LanguageManager.GetWord("UpdateView.Updateing"));
 		yield return serverversionAsset;
 		if (serverversionAsset.error != null)
 		{
 			Debug.LogError("服务器访问失败");
 			serverversionAsset.Dispose();
-			view.setLasetVersion(string.Empty);
+			view.setLastVersion(string.Empty);
 			view.SetInfo(LanguageManager.GetWord("UpdateView.ServerFail"));
 			updateFinish = true;
 			if (call != null)
@@ -399,7 +399,7 @@ public class ClientUpdate
 			serverApkVersion = vers[0];
 			serverAssetVersion = vers[1];
 		}
-		view.setLasetVersion(serverAssetVersion);
+		view.setLastVersion(serverAssetVersion);
 		strVersionFromServer = serverAssetVersion;
 		bool apkVersionOk = true;
 		strAPKVersionFromServer = serverApkVersion;

@@ -107,7 +107,7 @@ public class UpdateView
 		obj = GameObject.Instantiate(view) as GameObject;
 		 //loading进度条
         //模糊的图片
-        mark = obj.transform.Find("center/offset/Bottom/loading/foreground").gameObject.GetComponent<UIPanel>();
+        mask = obj.transform.Find("center/offset/Bottom/loading/foreground").gameObject.GetComponent<UIPanel>();
         //移动的图片
         gb = obj.transform.Find("center/offset/Bottom/loading/gb").gameObject.GetComponent<UISprite>();
         labelLoading = obj.transform.Find("center/offset/Bottom/LoadingInfo/loadinglabel").gameObject.GetComponent<UILabel>();
@@ -169,7 +169,7 @@ public class UpdateView
 		curVersion.gameObject.SetActive(true);
 	}
 
-	public void setLasetVersion(string version){
+	public void setLastVersion(string version){
 		lastVersion.text = LanguageManager.GetWord("UpdateView.LastVersion") + version;
 		lastVersion.gameObject.SetActive(true);
 	}
@@ -185,7 +185,7 @@ public class UpdateView
 		labelLoading.text = LanguageManager.GetWord("UpdateView.DownloadSize");
 		
 		sizeLabel.gameObject.SetActive(true);
-		sizeLabel.text = getBytesDes(dowlodSize);
+		sizeLabel.text = getBytesDes(downloadSize);
 		
 		percentLabel.gameObject.SetActive(true);
 		percentLabel.text = "0.00%";
@@ -195,21 +195,21 @@ public class UpdateView
 	{
 		if(obj!=null && curWWW!=null)
 		{
-		    int rcvBytes = dowlodSize;
+		    int rcvBytes = downloadSize;
 		    rcvBytes += (int)(curWWW.progress * curBytes);
 
-		    float persent = rcvBytes / totalSize;
+		    float percent = rcvBytes / totalSize;
 
-		    persent = (int)(persent*10000)/100f;
+		    percent = (int)(percent*10000)/100f;
 
-		    float pres = (float)persent / 100;
-		    Vector4 m = mark.baseClipRegion;
+		    float pres = percent / 100;
+		    Vector4 m = mask.baseClipRegion;
             m.x = 590f * pres ;
             gb.transform.localPosition = new Vector3( 538 * pres , -33,0);
-            mark.baseClipRegion = m;
+            mask.baseClipRegion = m;
 
 		    sizeLabel.text = getBytesDes(rcvBytes);
-		    percentLabel.text = persent + "%";
+		    percentLabel.text = percent + "%";
 		     
 		    if(0 != string.Compare(preRecord, percentLabel.text))
 		    {
@@ -219,7 +219,7 @@ public class UpdateView
 		    preRecord = percentLabel.text;
 		}
 
-		if(checkNetWrok == false)
+		if(checkNetWork == false)
 		{
 			timeCheckNetWork += Time.deltaTime;
 			
@@ -232,7 +232,7 @@ public class UpdateView
 				{
 					OpenConfirmView(strErrMsg + "请按‘确定’退出游戏！");
 						
-					checkNetWrok = true;
+					checkNetWork = true;
 					strErrMsg = string.Empty;
 					return;
 				}
@@ -244,7 +244,7 @@ public class UpdateView
 					    Debug.Log("30 秒钟百分比没有变化，准备调用确定界面, precentRecord = " + preRecord);
 						OpenConfirmView("亲爱的玩家，您的网络不给力哦，请按‘确定’退出游戏重试！");
 						
-					    checkNetWrok = true;
+					    checkNetWork = true;
 					    strErrMsg = string.Empty;
 					    return;
 					}
@@ -255,7 +255,7 @@ public class UpdateView
 				    Debug.Log("网络异常，准备打开确定界面");
 				    OpenConfirmView("网络异常，请按‘确定’退出游戏！");
 
-			        checkNetWrok = true;
+			        checkNetWork = true;
 			        strErrMsg = string.Empty;
 				}
 			}
@@ -277,7 +277,7 @@ public class UpdateView
 	
 	public void SetDownLoading(UnityEngine.WWW www,int bytes, string strError = "")
 	{
-		dowlodSize += curBytes;
+		downloadSize += curBytes;
 		curWWW = www;
 		curBytes = bytes;
 
@@ -327,7 +327,7 @@ public class UpdateView
 	private UISprite waiting_foreground;
 
 	protected float timeCheckNetWork = 0;
-	protected bool checkNetWrok = false;
+	protected bool checkNetWork = false;
 
 	private GameObject confirmObj = null;
 	
@@ -338,11 +338,11 @@ public class UpdateView
 	private UIToggle checkBtn;
 
 	int 	curBytes;		//本次下载大小
-	int  	dowlodSize;		//当前已经下载的大小
+	int  	downloadSize;		//当前已经下载的大小
 	float   totalSize;		//下载总大小
 	WWW curWWW;
 	private UISprite gb;
-	private UIPanel mark;
+	private UIPanel mask;
 	public UnityEngine.GameObject button{get;private set;}
 	private GameObject _bottomGameObject;
 	
