@@ -9,8 +9,7 @@ namespace Assets.Plugins
 		public Component AddComponent(string componentClassFullName)
 		{
 			Type type = AppStart.MainAssembly.GetType(componentClassFullName);
-			Component com = gameObject.AddComponent(type);
-			return com;
+			return gameObject.AddComponent(type);
 		}
 	}
 }

@@ -24,14 +24,14 @@ namespace com.game.start
 		private IEnumerator Start()
 		{
 			startTime = Time.realtimeSinceStartup;
-			Debug.Log(("game start:time=" + startTime));
+			Debug.Log("game start:time=" + startTime);
 			if (Application.platform == RuntimePlatform.Android)
 			{
 				RunMode = 1;
 				ServerType = 1;
 			}
 			Application.targetFrameRate = 40;
-			yield return StartCoroutine(ClientUpdate.ClientStart(base.gameObject, APP_Start));
+			yield return StartCoroutine(ClientUpdate.ClientStart(gameObject, APP_Start));
 		}
 		
 		private void Update()
@@ -46,7 +46,7 @@ namespace com.game.start
 		
 		public IEnumerator LoadMain()
 		{
-			Debug.Log(("game start 15: Load Main[total frame=" + Time.frameCount + "]"));
+			Debug.Log("game start 15: Load Main[total frame=" + Time.frameCount + "]");
 			string codeAssetPath = ClientUpdate.GetLocalAssetBundlePath(codeLibFileName);
 			WWW www = new WWW(codeAssetPath);
 			yield return www;
@@ -63,16 +63,16 @@ namespace com.game.start
 				Assembly assembly = Assembly.Load(txt.bytes);
 				MainAssembly = assembly;
 				Type type = assembly.GetType("com.game.Main");
-				Component com = gameObject.AddComponent(type);
+				gameObject.AddComponent(type);
 				bundle.Unload(false);
 				www.Dispose();
 			}
 			catch (Exception e)
 			{
-				Debug.Log(("Exception" + e.StackTrace));
+				Debug.Log("Exception" + e.StackTrace);
 				yield break;
 			}
-			Debug.Log(("game start 16: Load Main END[frame=" + Time.frameCount + "]"));
+			Debug.Log("game start 16: Load Main END[frame=" + Time.frameCount + "]");
 		}
 	}
 }
