@@ -85,6 +85,11 @@ namespace UnityEngine
 		public static int sleepTimeout;
 	}
 
+	public static class SleepTimeout
+	{
+		public const int NeverSleep = -1;
+	}
+
 	public static class LayerMask
 	{
 		//Unity's built-in layers; a name that the project has not defined is -1

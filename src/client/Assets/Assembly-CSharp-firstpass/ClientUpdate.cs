@@ -210,8 +210,7 @@ public class ClientUpdate
 	
 	public static IEnumerator ClientStart(GameObject gameObject, UpdateFinish call, bool init = false, int serverType = 1)
 	{
-		int startFrame = Time.frameCount;
-		lastFrame = startFrame;
+		lastFrame = Time.frameCount;
 		lastTime = Time.realtimeSinceStartup;
 		clientStartInit(gameObject, init);
 		LogFrame("game start 1:init END");
@@ -235,7 +234,7 @@ public class ClientUpdate
 			commonAsset.Dispose();
 			yield break;
 		}
-		AssetBundle commom = commonAsset.assetBundle;
+		AssetBundle common = commonAsset.assetBundle;
 		LogFrame("game start 3:load common END");
 		string languagePath = GetLocalAssetBundlePath(ClientUpdate.language);
 		WWW languageAsset = new WWW(languagePath);
@@ -374,15 +373,15 @@ public class ClientUpdate
 		}
 		string serverVersionPath = serverURL + GetVersionName(ClientUpdate.versionFileName, null);
 		Debug.Log("serverVersionPath = " + serverVersionPath);
-		WWW serverversionAsset = new WWW(serverVersionPath);
+		WWW serverVersionAsset = new WWW(serverVersionPath);
 		string serverApkVersion = string.Empty;
 		string serverAssetVersion = string.Empty;
 		view.setLastVersion(LanguageManager.GetWord("UpdateView.Updateing"));
-		yield return serverversionAsset;
-		if (serverversionAsset.error != null)
+		yield return serverVersionAsset;
+		if (serverVersionAsset.error != null)
 		{
 			Debug.LogError("服务器访问失败");
-			serverversionAsset.Dispose();
+			serverVersionAsset.Dispose();
 			view.setLastVersion(string.Empty);
 			view.SetInfo(LanguageManager.GetWord("UpdateView.ServerFail"));
 			updateFinish = true;
@@ -392,8 +391,8 @@ public class ClientUpdate
 			}
 			yield break;
 		}
-		TextAsset txt2 = serverversionAsset.assetBundle.mainAsset as TextAsset;
-		string[] vers = getVersionString(txt2.text);
+		TextAsset serverVersionTxt = serverVersionAsset.assetBundle.mainAsset as TextAsset;
+		string[] vers = getVersionString(serverVersionTxt.text);
 		if (vers.Length == 2)
 		{
 			serverApkVersion = vers[0];
@@ -410,7 +409,7 @@ public class ClientUpdate
 		LogFrame("game start 12:server version END");
 		//服务端资源和本地资源版本比较
 		int versionCompare = ClientUpdate.ParserVersion(serverAssetVersion, localAssetVersion);
-		Debug.Log(("serverApkVersion = " + serverApkVersion + ", streamingApkVersion = " + streamingApkVersion + ", serverAssetVersion = " + serverAssetVersion + ",localAssetVersion = " + localAssetVersion));
+		Debug.Log("serverApkVersion = " + serverApkVersion + ", streamingApkVersion = " + streamingApkVersion + ", serverAssetVersion = " + serverAssetVersion + ",localAssetVersion = " + localAssetVersion);
 		if (apkVersionOk && (versionCompare > 0 || (Application.platform == RuntimePlatform.WindowsPlayer && versionCompare == 0)))
 		{
 			string versionFile = "v_" + serverAssetVersion.Replace(".", "_");
@@ -424,11 +423,11 @@ public class ClientUpdate
 			}
 			else
 			{
-				TextAsset txt3 = localAsset.assetBundle.mainAsset as TextAsset;
-				List<AssetFileDes> localFiles = getAllFileDes(txt3);
-				foreach (AssetFileDes file2 in localFiles)
+				TextAsset localAssetTxt = localAsset.assetBundle.mainAsset as TextAsset;
+				List<AssetFileDes> localFiles = getAllFileDes(localAssetTxt);
+				foreach (AssetFileDes file in localFiles)
 				{
-					currentAssetFiles.Add(file2.fileName, file2);
+					currentAssetFiles.Add(file.fileName, file);
 				}
 				localAsset.assetBundle.Unload(true);
 				localAsset.Dispose();
@@ -444,8 +443,8 @@ public class ClientUpdate
 				serverAsset.Dispose();
 				yield break;
 			}
-			TextAsset txt4 = serverAsset.assetBundle.mainAsset as TextAsset;
-			checkDownloadFileList(txt4);
+			TextAsset serverAssetTxt = serverAsset.assetBundle.mainAsset as TextAsset;
+			checkDownloadFileList(serverAssetTxt);
 			if (downLoadList.Count > 0)
 			{
 				view.setSize(ClientUpdate.totalSize);
@@ -495,17 +494,17 @@ public class ClientUpdate
 			}
 			serverAsset.assetBundle.Unload(true);
 			serverAsset.Dispose();
-			if (CreateFile(Application.persistentDataPath, ClientUpdate.versionFileName, serverversionAsset.bytes) == false)
+			if (CreateFile(Application.persistentDataPath, ClientUpdate.versionFileName, serverVersionAsset.bytes) == false)
 			{
 				Debug.LogError("存储下载的版本文件失败，请检查客户端空间:" + ClientUpdate.versionFileName);
 				view.sizeLabel.text = LanguageManager.GetWord("UpdateView.StoreFail");
-				serverversionAsset.assetBundle.Unload(true);
-				serverversionAsset.Dispose();
+				serverVersionAsset.assetBundle.Unload(true);
+				serverVersionAsset.Dispose();
 				yield break;
 			}
 		}
-		serverversionAsset.assetBundle.Unload(true);
-		serverversionAsset.Dispose();
+		serverVersionAsset.assetBundle.Unload(true);
+		serverVersionAsset.Dispose();
 		currentAssetFiles.Clear();
 		downLoadList.Clear();
 		updateFinish = true;
@@ -523,7 +522,7 @@ public class ClientUpdate
 	
 	private static void LogFrame(string msg)
 	{
-		Debug.Log((msg + "[frame=" + Time.frameCount + ",use=" + (Time.frameCount - lastFrame) + ",time=" + (Time.realtimeSinceStartup - lastTime) + "]"));
+		Debug.Log(msg + "[frame=" + Time.frameCount + ",use=" + (Time.frameCount - lastFrame) + ",time=" + (Time.realtimeSinceStartup - lastTime) + "]");
 		lastFrame = Time.frameCount;
 		lastTime = Time.realtimeSinceStartup;
 	}
@@ -533,7 +532,7 @@ public class ClientUpdate
 		currentAssetFiles.Clear();
 		downLoadList.Clear();
 		totalSize = 0;
-		Screen.sleepTimeout = -1;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		if (init == false)
 		{
 			UnityEngine.Object.DontDestroyOnLoad(gameObject);
@@ -653,14 +652,7 @@ public class ClientUpdate
 			return root + "/" + fileName;
 		}
 		//本次客户端和服务器目录有变化
-		return string.Concat(new string[]
-		{
-			root,
-			"/",
-			version,
-			"/StreamingAssets/",
-			fileName
-		});
+		return root + "/" + version + "/StreamingAssets/" + fileName;
 	}
 
 	public static string GetLocalAssetBundlePath(string assetsName)
@@ -698,14 +690,8 @@ public class ClientUpdate
 		string[] verStr = new string[2];
 		if (temp.Length == 2)
 		{
-			verStr[0] = temp[0].Split(new char[]
-			{
-				':'
-			})[1];
-			verStr[1] = temp[1].Split(new char[]
-			{
-				':'
-			})[1];
+			verStr[0] = temp[0].Split(':')[1];
+			verStr[1] = temp[1].Split(':')[1];
 		}
 		return verStr;
 	}
